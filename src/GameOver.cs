@@ -9,7 +9,7 @@ using System;
 /// </summary>
 public class GameOver : MonoBehaviour, PKButton.IPKButtonListener
 {
-    private const string IME_KEY_NAME = "comcyveviagartanixblockmaniablastblizz";
+    private const string IME_KEY_NAME = "comddsentertainmentgameblockpuzzlelight";
 
     public PKButton[] pkButtons;
     public LabelGui scoreLabel;

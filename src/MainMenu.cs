@@ -7,7 +7,8 @@ using EvmeTo;
 /// Main menu scene. Clicks arrive as the index of the pressed PKButton and are matched against
 /// MenuButton values.
 /// </summary>
-public class MainMenu : MonoBehaviour, PKButton.IPKButtonListener
+public class MainMenu : MonoBehaviour, PKButton.IPKButtonListener, SettingLayer.ISettingLayerListener
+    , BInputField.IBInputFieldListener
 {
     public PKButton[] pkButtons;
     public GameObject lockBomb;
@@ -19,6 +20,8 @@ public class MainMenu : MonoBehaviour, PKButton.IPKButtonListener
     public Sprite[] stateSprites;
 
     public GameObject skinSelectScren;
+
+    public BInputField bInputField;
 
     void Awake()
     {
@@ -44,6 +47,7 @@ public class MainMenu : MonoBehaviour, PKButton.IPKButtonListener
             pkButtons[i].addPKButtonListener(this);
             pkButtons[i].buttonIndex = i;
         }
+        bInputField.addBInputFieldListener(this);
         string name = PlayerPrefs.GetString("Nameentertainment010417");
         // On first launch a default name is stored. The upper bound of Random.Range is exclusive,
         // so the number is 100 to 1999, e.g. "Player742".
@@ -154,6 +158,11 @@ public class MainMenu : MonoBehaviour, PKButton.IPKButtonListener
                 AdMobController.instansce.bannerView.Hide();
                 skinSelectScren.SetActive(true);
                 break;
+            case (int)MenuButton.BT_Setting:
+                SettingLayer settingLayer = SettingLayer.make();
+                settingLayer.addSettingLayerListener(this);
+                settingLayer.Show();
+                break;
         }
     }
 
@@ -171,6 +180,29 @@ public class MainMenu : MonoBehaviour, PKButton.IPKButtonListener
         {
             BgMusic.Pause();
         }
+    }
+
+    public void SettingLayer_Rename()
+    {
+        bInputField.gameObject.SetActive(true);
+    }
+
+    public void SettingLayer_ShowLeaderBoard()
+    {
+        PKButton_Clicked((int)MenuButton.BT_Callender);
+    }
+
+    public void BInputField_Cancel()
+    {
+        bInputField.gameObject.SetActive(false);
+    }
+
+    public void BInputField_Ok(string text)
+    {
+        PlayerPrefs.SetString("Nameentertainment010417", text);
+        PlayerPrefs.Save();
+
+        bInputField.gameObject.SetActive(false);
     }
 
     /// <summary>

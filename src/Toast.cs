@@ -1,8 +1,6 @@
-using BaPK;
+using EvmeTo;
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 /// <summary>
 /// トーストのクラス
