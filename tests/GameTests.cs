@@ -147,6 +147,25 @@ public class GameTests
         Assert.Empty(hand().Intersect(rest));
     }
 
+    [Fact]
+    public void APieceFitsByItsFirstSquareAndOneThatDoesNotFitGoesBack()
+    {
+        run("tap BT_Classic");
+        Block b = Object.Instantiate(Resources.Load<GameObject>("Blocks/Block14")).GetComponent<Block>();
+        b.addBlockListener(find<BlockLayer>());
+        Assert.Equal(new (int, int)[] { (0, 1), (1, 0), (1, 1) }, shape(b));
+        Assert.False(b.checkAddBlockIntoMatrix(0, 0));
+        Assert.True(b.checkAddBlockIntoMatrix(0, 9));
+        fill((i, j) => i == 1 && j == 8);
+        Assert.False(b.checkAddBlockIntoMatrix(0, 9));
+        Block first = hand()[0];
+        float x = first.transform.position.x;
+        fill((i, j) => i < 8);
+        run("drag 0 0 0");
+        Assert.Equal(x, first.transform.position.x, 2);
+        Assert.Equal("0", text(find<GameScreen>().scoreLabel));
+    }
+
     [Theory]
     [InlineData(false, 100)]
     [InlineData(true, 400)]
