@@ -12,7 +12,7 @@ public static class Host
     static GameObject make(string name, GameObject parent, float x, float y)
     {
         GameObject g = new GameObject(name, parent);
-        g.transform.localPosition = new Vector3(x, y, 0f);
+        g.transform.localPosition = new Vector3(x, y, 0);
         return g;
     }
 
@@ -70,48 +70,45 @@ public static class Host
 
     static AudioSource audio(string name, GameObject parent, string clip)
     {
-        AudioSource a = make(name, parent, 0f, 0f).AddComponent<AudioSource>();
+        AudioSource a = make(name, parent, 0, 0).AddComponent<AudioSource>();
         a.clip = Resources.Load<AudioClip>(clip);
         return a;
     }
 
     static GameObject panel(string name, float x)
     {
-        GameObject g = pic(name, null, x, 0f, "Panels/" + name);
+        GameObject g = pic(name, null, x, 0, "Panels/" + name);
         g.AddComponent<Actor>();
         return g;
     }
 
     static Notice notice()
     {
-        GameObject g = panel("Notice", 0f);
+        GameObject g = panel("Notice", 0);
         Notice n = g.AddComponent<Notice>();
-        n.noticeText = pic("NoticeText", g, 0f, 1f, null);
-        n.pkButtons = buttons(typeof(noticeButton), g, -1f);
+        n.noticeText = pic("NoticeText", g, 0, 1, null);
+        n.pkButtons = buttons(typeof(noticeButton), g, -1);
         return n;
     }
 
     static BInputField input()
     {
-        GameObject g = pic("BInputField", null, 0f, 0f, "Panels/BInputField");
+        GameObject g = pic("BInputField", null, 0, 0, "Panels/BInputField");
         BInputField f = g.AddComponent<BInputField>();
-        f.label = label("InputText", g, 0f, 1f, "");
-        f.okButton = button("Button_Ok", g, -1f, 0f);
-        f.cancelButton = button("Button_Cancel", g, 1f, 0f);
+        f.label = label("InputText", g, 0, 1, "");
+        f.okButton = button("Button_Ok", g, -1, 0);
+        f.cancelButton = button("Button_Cancel", g, 1, 0);
         hidden(g);
         return f;
     }
 
-    static void squares(GameObject g, Func<int, int, bool> has, string path, bool active)
+    static void squares(GameObject g, string shape, string path, bool active)
     {
-        for (int r = 0; r < 4; r++)
+        for (int k = 0; k < shape.Length; k++)
         {
-            for (int c = 0; c < 5; c++)
+            if (shape[k] == '1')
             {
-                if (has(r, c))
-                {
-                    pic("Square", g, c * Block.SIZE, -r * Block.SIZE, path).SetActive(active);
-                }
+                pic("Square", g, k % 5 * Block.SIZE, -(k / 5) * Block.SIZE, path).SetActive(active);
             }
         }
     }
@@ -124,31 +121,31 @@ public static class Host
         for (int i = 0; i < list.Count; i++)
         {
             string name = "Block" + (i + 1);
-            string[] rows = list.Item(i).Attributes["Value"].Value.Split(',');
+            string shape = list.Item(i).Attributes["Value"].Value.Replace(",", "");
             Engine.addPrefab("Blocks/" + name, () =>
             {
-                GameObject g = make(name, null, 0f, -4.6f);
+                GameObject g = make(name, null, 0, -4.6f);
                 g.AddComponent<Block>();
                 g.AddComponent<Actor>();
                 g.AddComponent<BoxCollider2D>();
-                squares(g, (r, c) => r < rows.Length && rows[r][c] == '1', null, true);
+                squares(g, shape, null, true);
                 return g;
             });
         }
         Engine.addPrefab("Cell", () =>
         {
-            GameObject g = pic("Cell", null, 0f, 0f, null);
+            GameObject g = pic("Cell", null, 0, 0, null);
             g.AddComponent<Cell>();
-            hidden(pic("Bomb", g, 0f, 0f, "Cells/bomb"));
-            hidden(label("Number", g, 0f, 0f, "").gameObject);
+            hidden(pic("Bomb", g, 0, 0, "Cells/bomb"));
+            hidden(label("Number", g, 0, 0, "").gameObject);
             return g;
         });
-        Engine.addPrefab("BombEffect", () => pic("BombEffect", null, 0f, 0f, "Effects/bomb"));
+        Engine.addPrefab("BombEffect", () => pic("BombEffect", null, 0, 0, "Effects/bomb"));
         foreach (string s in new[] { "AScore", "BScore" })
         {
             Engine.addPrefab(s, () =>
             {
-                GameObject g = label(s, null, 0f, 0f, "").gameObject;
+                GameObject g = label(s, null, 0, 0, "").gameObject;
                 g.AddComponent<Actor>();
                 g.AddComponent<AScore>();
                 return g;
@@ -163,23 +160,23 @@ public static class Host
         Engine.addPrefab("Notice", () => notice().gameObject);
         Engine.addPrefab("AboutUs", () =>
         {
-            GameObject g = panel("AboutUs", 0f);
-            g.AddComponent<AboutUs>().closeButton = button("Button_Close", g, 0f, -2f);
+            GameObject g = panel("AboutUs", 0);
+            g.AddComponent<AboutUs>().closeButton = button("Button_Close", g, 0, -2);
             return g;
         });
         Engine.addPrefab("SettingLayer", () =>
         {
             GameObject g = panel("SettingLayer", -7.2f);
-            g.AddComponent<SettingLayer>().pkButtons = buttons(typeof(settingItemButton), g, 0f);
+            g.AddComponent<SettingLayer>().pkButtons = buttons(typeof(settingItemButton), g, 0);
             return g;
         });
         Engine.addPrefab("GameOver", () =>
         {
             GameObject g = panel("GameOver", -7.2f);
             GameOver o = g.AddComponent<GameOver>();
-            o.pkButtons = buttons(new[] { "Button_Replay", "Button_LeaderBoard", "Button_Home" }, g, -2f);
-            o.scoreLabel = label("FinalScore", g, 0f, 0.5f, "0");
-            o.newbest = pic("NewBest", g, 0f, 1.5f, "GameOver/newbest");
+            o.pkButtons = buttons(new[] { "Button_Replay", "Button_LeaderBoard", "Button_Home" }, g, -2);
+            o.scoreLabel = label("FinalScore", g, 0, 0.5f, "0");
+            o.newbest = pic("NewBest", g, 0, 1.5f, "GameOver/newbest");
             o.newbest.AddComponent<Actor>();
             return g;
         });
@@ -193,41 +190,41 @@ public static class Host
             l.titleSprites = sprites("LeaderBoard/classic_on", "LeaderBoard/bomb_on", "LeaderBoard/time_on",
                 "LeaderBoard/classic", "LeaderBoard/bomb", "LeaderBoard/time");
             l.hiScorePlayers = new HiScorePlayer[6];
+            for (int i = 0; i < 3; i++)
+            {
+                l.titleObjects[i] = pic("Title" + i, g, -1.5f + 1.5f * i, 3, null);
+            }
             for (int i = 0; i < 6; i++)
             {
-                if (i < 3)
-                {
-                    l.titleObjects[i] = pic("Title" + i, g, -1.5f + 1.5f * i, 3f, null);
-                }
-                GameObject r = make("Row" + i, g, 0f, 2f - 0.6f * i);
+                GameObject r = make("Row" + i, g, 0, 2 - 0.6f * i);
                 HiScorePlayer h = l.hiScorePlayers[i] = r.AddComponent<HiScorePlayer>();
-                h.sttLabel = label("Rank" + i, r, -2f, 0f, "");
-                h.nameLabel = label("Name" + i, r, 0f, 0f, "");
-                h.scoreLabel = label("Points" + i, r, 2f, 0f, "");
+                h.sttLabel = label("Rank" + i, r, -2, 0, "");
+                h.nameLabel = label("Name" + i, r, 0, 0, "");
+                h.scoreLabel = label("Points" + i, r, 2, 0, "");
                 hidden(r);
             }
-            l.loading = hidden(pic("Loading", g, 0f, 0f, "LeaderBoard/loading"));
+            l.loading = hidden(pic("Loading", g, 0, 0, "LeaderBoard/loading"));
             return g;
         });
         Engine.addScene("MainMenu", () =>
         {
-            make("AdMobController", null, 0f, 0f).AddComponent<AdMobController>();
-            GameObject g = make("MainMenu", null, 0f, 0f);
+            make("AdMobController", null, 0, 0).AddComponent<AdMobController>();
+            GameObject g = make("MainMenu", null, 0, 0);
             MainMenu m = g.AddComponent<MainMenu>();
-            m.bgObject = pic("Background", g, 0f, 0f, null);
-            m.pkButtons = buttons(typeof(MenuButton), g, -1f);
-            m.lockBomb = pic("LockBomb", m.pkButtons[(int)MenuButton.BT_Bomb].gameObject, 0f, 0f, "Menu/lock");
-            m.lockTime = pic("LockTime", m.pkButtons[(int)MenuButton.BT_Time].gameObject, 0f, 0f, "Menu/lock");
+            m.bgObject = pic("Background", g, 0, 0, null);
+            m.pkButtons = buttons(typeof(MenuButton), g, -1);
+            m.lockBomb = pic("LockBomb", m.pkButtons[(int)MenuButton.BT_Bomb].gameObject, 0, 0, "Menu/lock");
+            m.lockTime = pic("LockTime", m.pkButtons[(int)MenuButton.BT_Time].gameObject, 0, 0, "Menu/lock");
             m.BgMusic = audio("BgMusic", g, "Sounds/menu");
             m.lightSprites = sprites("Backgrounds/night", "Backgrounds/day");
             m.stateSprites = sprites("Menu/night", "Menu/day");
-            GameObject k = pic("SkinSelect", null, 0f, 0f, "Panels/SkinSelect");
+            GameObject k = pic("SkinSelect", null, 0, 0, "Panels/SkinSelect");
             SkinSelectScrenController s = k.AddComponent<SkinSelectScrenController>();
-            s.pkButtons = buttons(new[] { "Skin0", "Skin1", "Skin2", "Skin3", "Skin4", "BT_Close" }, k, 0f);
+            s.pkButtons = buttons(new[] { "Skin0", "Skin1", "Skin2", "Skin3", "Skin4", "BT_Close" }, k, 0);
             s.choseButtons = new GameObject[5];
             for (int i = 0; i < 5; i++)
             {
-                s.choseButtons[i] = hidden(pic("Chosen" + i, s.pkButtons[i].gameObject, 0f, 0.3f, "Skins/chosen"));
+                s.choseButtons[i] = hidden(pic("Chosen" + i, s.pkButtons[i].gameObject, 0, 0.3f, "Skins/chosen"));
             }
             s.mainMenu = m;
             m.skinSelectScren = hidden(k);
@@ -235,30 +232,30 @@ public static class Host
         });
         Engine.addScene("GameScreen", () =>
         {
-            GameObject g = make("GameScreen", null, 0f, 0f);
+            GameObject g = make("GameScreen", null, 0, 0);
             GameScreen s = g.AddComponent<GameScreen>();
-            s.bgObject = pic("Background", g, 0f, 0f, null);
+            s.bgObject = pic("Background", g, 0, 0, null);
             s.bgSprites = sprites("Backgrounds/night", "Backgrounds/day");
             s.settingButton = button("BT_Pause", g, 2.8f, 4.6f);
-            s.bestLabel = label("Best", g, -2f, 4.6f, "0");
-            s.scoreLabel = label("Score", g, 0f, 4.6f, "0");
-            s.timeLabel = label("TimeLabel", pic("Time", g, 0f, 4f, "Game/clock"), 0.5f, 0f, "60");
+            s.bestLabel = label("Best", g, -2, 4.6f, "0");
+            s.scoreLabel = label("Score", g, 0, 4.6f, "0");
+            s.timeLabel = label("TimeLabel", pic("Time", g, 0, 4, "Game/clock"), 0.5f, 0, "60");
             s.BgMusic = audio("BgMusic", g, "Sounds/game");
             s.soundTimer = audio("SoundTimer", g, "Sounds/timer");
-            GameObject b = make("BlockLayer", null, 0f, 0f);
+            GameObject b = make("BlockLayer", null, 0, 0);
             BlockLayer l = s.blockLayer = b.AddComponent<BlockLayer>();
             l.blockAsset = Resources.Load<TextAsset>("Blocks");
             l.cellPrefab = Resources.Load<GameObject>("Cell");
-            GameObject h = make("Shadow", b, 0f, 0f);
-            squares(h, (r, c) => true, "Blocks/shadow", false);
+            GameObject h = make("Shadow", b, 0, 0);
+            squares(h, new string('1', 20), "Blocks/shadow", false);
             l.shadow = hidden(h).AddComponent<Block>();
-            GameObject p = make("PauseLayer", null, 8f, 0f);
+            GameObject p = make("PauseLayer", null, 8, 0);
             p.AddComponent<Actor>();
             PauseLayer q = s.pauseLayer = p.AddComponent<PauseLayer>();
-            q.bgObject = pic("PauseBg", p, 0f, 0f, null);
-            q.pkButtons = buttons(typeof(pauseButton), p, -1f);
-            q.tickAudio = pic("TickAudio", q.pkButtons[(int)pauseButton.BT_Sound].gameObject, 0f, 0.3f, null);
-            q.tickLight = pic("TickLight", q.pkButtons[(int)pauseButton.BT_Like].gameObject, 0f, 0.3f, null);
+            q.bgObject = pic("PauseBg", p, 0, 0, null);
+            q.pkButtons = buttons(typeof(pauseButton), p, -1);
+            q.tickAudio = pic("TickAudio", q.pkButtons[(int)pauseButton.BT_Sound].gameObject, 0, 0.3f, null);
+            q.tickLight = pic("TickLight", q.pkButtons[(int)pauseButton.BT_Like].gameObject, 0, 0.3f, null);
             q.bgSprites = sprites("Pause/night", "Pause/day");
             q.tickSprites = sprites("Pause/tick_night", "Pause/tick_day");
             s.bInputField = input();
@@ -277,33 +274,17 @@ public static class Host
         return t != null && t.GetComponent<T>() != null;
     }
 
-    static List<Block> hand()
+    static bool live(GameObject g)
     {
-        List<Block> h = new List<Block>();
-        foreach (GameObject g in Engine.objects())
-        {
-            Collider2D c = g.GetComponent<Collider2D>();
-            if (has<Block>(g.transform) && c != null && c.enabled && visible(g))
-            {
-                h.Add(g.GetComponent<Block>());
-            }
-        }
-        h.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
-        return h;
+        Collider2D c = g.GetComponent<Collider2D>();
+        return c != null && c.enabled && visible(g);
     }
 
-    static GameObject find(string name)
+    static List<Block> hand()
     {
-        List<GameObject> all = Engine.objects();
-        for (int i = all.Count - 1; i >= 0; i--)
-        {
-            Collider2D c = all[i].GetComponent<Collider2D>();
-            if (all[i].name == name && c != null && c.enabled && visible(all[i]))
-            {
-                return all[i];
-            }
-        }
-        return null;
+        List<Block> h = Engine.objects().FindAll(g => has<Block>(g.transform) && live(g)).ConvertAll(g => g.GetComponent<Block>());
+        h.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
+        return h;
     }
 
     static string show()
@@ -348,7 +329,7 @@ public static class Host
             TextMesh m = g.GetComponent<TextMesh>();
             SpriteRenderer s = g.GetComponent<SpriteRenderer>();
             string e = (m != null ? " \"" + m.text + "\"" : "") + (s != null && s.sprite != null ? " " + s.sprite.name : "")
-                + (t.localScale.x < 0f ? " (off)" : "");
+                + (t.localScale.x < 0 ? " (off)" : "");
             bool button = has<PKButton>(t);
             if (button || e != "")
             {
@@ -375,7 +356,7 @@ public static class Host
         {
             r = show();
         }
-        else if (c == "tap" && (t = find(arg)) != null)
+        else if (c == "tap" && (t = Engine.objects().FindLast(g => g.name == arg && live(g))) != null)
         {
             Engine.click(t);
         }
@@ -400,7 +381,7 @@ public static class Host
         {
             return "cannot: " + line.Trim();
         }
-        Engine.run(1f);
+        Engine.run(1);
         return r;
     }
 
@@ -409,7 +390,7 @@ public static class Host
         setup();
         ScoreServer.start(Resources.Load<TextAsset>("Server").text.Trim());
         Application.LoadLevel("MainMenu");
-        Engine.frame();
+        Engine.run(1);
         while (!Engine.quitting)
         {
             Console.Write("> ");

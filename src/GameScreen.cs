@@ -167,7 +167,10 @@ public class GameScreen : MonoBehaviour, PKButton.IPKButtonListener, BInputField
                 },
                 delegate()
                 {
-                    isTime = true;
+                    if (BlockLayer.mode == BlockLayer.MODE_TIME)
+                    {
+                        isTime = true;
+                    }
                     notice.gameObject.SetActive(false);
                 }, true);
         }

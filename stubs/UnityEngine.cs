@@ -352,7 +352,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        Backspace, Return, Escape
+        Backspace, Escape
     }
 
     public static class Input
@@ -643,7 +643,11 @@ namespace UnityEngine
             sendAll(g, "OnMouseUp");
         }
 
-        public static void pressKey(KeyCode key) => nextKeys.Add(key);
+        public static void pressKey(KeyCode key)
+        {
+            nextKeys.Add(key);
+            nextInput += key == KeyCode.Backspace ? "\b" : string.Empty;
+        }
         public static void type(string text) => nextInput += text;
         public static List<GameObject> objects() => all.ToList();
 

@@ -273,7 +273,9 @@ public class GameTests
         run("key escape");
         Notice n = find<GameScreen>().notice;
         Assert.Equal("Notices/exit", sprite(n.noticeText));
-        run("key escape");
+        run("tap Button_Cancel", "wait 63");
+        Assert.Null(find<GameOver>());
+        run("key escape", "key escape");
         Assert.False(n.gameObject.activeSelf);
         lose();
         run("key escape");
