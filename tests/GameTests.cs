@@ -138,6 +138,7 @@ public class GameTests
         Assert.Equal(3, hand().Count);
         int squares = hand()[0].Count;
         place(0);
+        Assert.Equal(squares, find<BlockLayer>().shadow.Count);
         Assert.Equal(string.Empty + squares * 10, text(find<GameScreen>().scoreLabel));
         Assert.True(said("sound Sounds/put1"));
         List<Block> rest = hand();
