@@ -99,6 +99,12 @@ public class GameTests
         run("drag 0 0 0", "wait 3");
     }
 
+    static void restartServer()
+    {
+        server.stop();
+        server = ScoreServer.start(address);
+    }
+
     static void post(string id, string name, int score)
     {
         Dictionary<string, string> form = new Dictionary<string, string> { ["player_id"] = id, ["player_name"] = name, ["score"] = score.ToString(), ["game_name"] = "BlockPuzzle", ["mode"] = "Classic" };
@@ -182,6 +188,7 @@ public class GameTests
     [Fact]
     public void GameOverWhenNoPieceFitsSavesAndSendsTheBest()
     {
+        restartServer();
         run("tap BT_Classic");
         int score = hand()[0].Count * 10;
         lose();
@@ -191,7 +198,10 @@ public class GameTests
         Assert.True(o.newbest.activeSelf);
         Assert.Equal(score, data("Classic"));
         run("tap Button_LeaderBoard", "wait 1");
-        Assert.Equal(string.Empty + score, text(find<LeaderBoard>().hiScorePlayers[0].scoreLabel));
+        HiScorePlayer[] rows = find<LeaderBoard>().hiScorePlayers;
+        Assert.Equal(new[] { "#1", "#1" }, new[] { text(rows[0].sttLabel), text(rows[1].sttLabel) });
+        Assert.Equal(string.Empty + score, text(rows[0].scoreLabel));
+        Assert.False(rows[2].gameObject.activeSelf);
         run("tap Button_Replay");
         Assert.Equal("0", text(find<GameScreen>().scoreLabel));
         best("Classic", 9999);
@@ -286,8 +296,7 @@ public class GameTests
     [Fact]
     public void LeaderBoardRanksFromTheServerAndSavesAHigherBest()
     {
-        server.stop();
-        server = ScoreServer.start(address);
+        restartServer();
         PlayerPrefs.SetString("comddsentertainmentgameblockpuzzlelight", "me");
         for (int k = 1; k <= 6; k++)
         {
