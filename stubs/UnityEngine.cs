@@ -188,9 +188,7 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
     public struct Color
@@ -330,7 +328,6 @@ namespace UnityEngine
         static System.Random random = new System.Random();
 
         public static int Range(int min, int max) => random.Next(min, max);
-        public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
         public static void InitState(int seed) => random = new System.Random(seed);
     }
 
@@ -338,10 +335,8 @@ namespace UnityEngine
     {
         public const float PI = MathF.PI;
         public static int RoundToInt(float f) => (int)MathF.Round(f);
-        public static float Round(float f) => MathF.Round(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Cos(float f) => MathF.Cos(f);
-        public static float Clamp01(float f) => Math.Clamp(f, 0f, 1f);
     }
 
     public static class Time
@@ -415,7 +410,6 @@ namespace UnityEngine
         readonly System.Threading.Tasks.Task<HttpResponseMessage> answer;
         public string text { get; private set; } = string.Empty;
         public string error { get; private set; }
-        public bool isDone { get; private set; }
 
         public WWW(string url, WWWForm form)
         {
@@ -434,7 +428,6 @@ namespace UnityEngine
             {
                 error = e.GetBaseException().Message;
             }
-            isDone = true;
         }
     }
 
@@ -445,7 +438,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
         }
 
