@@ -280,7 +280,7 @@ public static class Host
         return c != null && c.enabled && visible(g);
     }
 
-    static List<Block> hand()
+    public static List<Block> hand()
     {
         List<Block> h = Engine.objects().FindAll(g => has<Block>(g.transform) && live(g)).ConvertAll(g => g.GetComponent<Block>());
         h.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
@@ -307,12 +307,11 @@ public static class Host
             foreach (Block b in h)
             {
                 char[] row = ".....".ToCharArray();
-                for (int i = 0; i < b.transform.childCount; i++)
+                foreach (BData p in b.squares(0, 0))
                 {
-                    Vector3 p = b.transform.GetChild(i).localPosition;
-                    if ((int)Math.Round(-p.y / Block.SIZE) == r)
+                    if (p.getI() == r)
                     {
-                        row[(int)Math.Round(p.x / Block.SIZE)] = '#';
+                        row[p.getJ()] = '#';
                     }
                 }
                 line.Add(new string(row));

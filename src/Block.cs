@@ -135,7 +135,7 @@ public class Block : MonoBehaviour
     }
 
     // The board cells under the squares, in child order, when square (0, 0) is on cell (i, j).
-    private List<BData> squares(int i, int j)
+    public List<BData> squares(int i, int j)
     {
         List<BData> points = new List<BData>();
         for (int k = 0; k < transform.childCount; k++)

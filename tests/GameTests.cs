@@ -51,11 +51,7 @@ public class GameTests
 
     static List<Cell> cells() => Engine.objects().Where(g => g.transform.parent != null).Select(g => g.GetComponent<Cell>()).Where(c => c != null).ToList();
 
-    static List<Block> hand() => Engine.objects().Select(g => g.GetComponent<Block>())
-        .Where(b => b != null && b.GetComponent<Collider2D>() != null && b.GetComponent<Collider2D>().enabled).OrderBy(b => b.transform.position.x).ToList();
-
-    static List<(int r, int c)> shape(Block b) => Enumerable.Range(0, b.transform.childCount).Select(k => b.transform.GetChild(k).localPosition)
-        .Select(p => (Mathf.RoundToInt(-p.y / Block.SIZE), Mathf.RoundToInt(p.x / Block.SIZE))).ToList();
+    static List<(int r, int c)> shape(Block b) => b.squares(0, 0).Select(p => (p.getI(), p.getJ())).ToList();
 
     static void fill(System.Func<int, int, bool> filled)
     {
@@ -72,7 +68,7 @@ public class GameTests
     /// </summary>
     static void clear(bool crossing)
     {
-        List<(int r, int c)> s = shape(hand()[0]);
+        List<(int r, int c)> s = shape(Host.hand()[0]);
         int bottom = s.Max(q => q.r), column = s.Where(q => q.r == bottom).Min(q => q.c), top = 9 - bottom;
         fill((i, j) => (i == 9 || crossing && j == column) && !s.Contains((i - top, j)));
         run($"drag 0 {top} 0");
@@ -83,7 +79,7 @@ public class GameTests
     /// </summary>
     static void place(int slot)
     {
-        Block b = hand()[slot];
+        Block b = Host.hand()[slot];
         (int r, int c) first = shape(b)[0];
         int at = Enumerable.Range(0, 100).First(k => cells()[k].gameObject.activeSelf == false && b.checkAddBlockIntoMatrix(k / 10, k % 10));
         run($"drag {slot} {at / 10 - first.r} {at % 10 - first.c}");
@@ -94,7 +90,7 @@ public class GameTests
     /// </summary>
     static void lose()
     {
-        List<(int r, int c)> s = shape(hand()[0]);
+        List<(int r, int c)> s = shape(Host.hand()[0]);
         fill((i, j) => (i + j) % 2 == 1 && !s.Contains((i, j)));
         run("drag 0 0 0", "wait 3");
     }
@@ -141,17 +137,17 @@ public class GameTests
     public void ClassicPlacesPiecesClearsLinesAndRefillsTheHand()
     {
         run("tap BT_Classic");
-        Assert.Equal(3, hand().Count);
-        int squares = hand()[0].Count;
+        Assert.Equal(3, Host.hand().Count);
+        int squares = Host.hand()[0].Count;
         place(0);
         Assert.Equal(squares, find<BlockLayer>().shadow.Count);
         Assert.Equal(string.Empty + squares * 10, text(find<GameScreen>().scoreLabel));
         Assert.True(said("sound Sounds/put1"));
-        List<Block> rest = hand();
+        List<Block> rest = Host.hand();
         place(0);
         place(0);
-        Assert.Equal(3, hand().Count);
-        Assert.Empty(hand().Intersect(rest));
+        Assert.Equal(3, Host.hand().Count);
+        Assert.Empty(Host.hand().Intersect(rest));
     }
 
     [Fact]
@@ -165,7 +161,7 @@ public class GameTests
         Assert.True(b.checkAddBlockIntoMatrix(0, 9));
         fill((i, j) => i == 1 && j == 8);
         Assert.False(b.checkAddBlockIntoMatrix(0, 9));
-        Block first = hand()[0];
+        Block first = Host.hand()[0];
         float x = first.transform.position.x;
         fill((i, j) => i < 8);
         run("drag 0 0 0");
@@ -190,7 +186,7 @@ public class GameTests
     {
         restartServer();
         run("tap BT_Classic");
-        int score = hand()[0].Count * 10;
+        int score = Host.hand()[0].Count * 10;
         lose();
         GameOver o = find<GameOver>();
         Assert.True(said("sound Sounds/over") && said("ad: interstitial shown"));
@@ -339,7 +335,7 @@ public class GameTests
         Assert.Equal(0, data("Light"));
         Assert.Equal("ad: banner shown", Engine.printed.Last());
         run("tap BT_Classic");
-        Assert.StartsWith("BlockSprites3/", hand()[0].transform.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
+        Assert.StartsWith("BlockSprites3/", Host.hand()[0].transform.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
     }
 
     [Fact]
