@@ -110,6 +110,6 @@ public class GameOver : MonoBehaviour, PKButton.IPKButtonListener
     private string RandomString(int length)
     {
         var chars = Enumerable.Repeat("ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789", length);
-        return new string(chars.Select(s => s[UnityEngine.Random.Range(1, s.Length)]).ToArray());
+        return new string(chars.Select(s => s[UnityEngine.Random.Range(0, s.Length)]).ToArray());
     }
 }

@@ -75,13 +75,17 @@ public class LeaderBoard : MonoBehaviour, PKButton.IPKButtonListener {
             top_score = m_score;
         }
         // Row 0 is the player's own row and rows 1 onward are pre_player entries, so
-        // hiScorePlayers needs pre_player.Count + 1 entries.
+        // hiScorePlayers needs pre_player.Count + 1 entries. Rows past them are hidden.
         hiScorePlayers[0].SetColor(Color.white);
         hiScorePlayers[0].gameObject.SetActive(true);
         hiScorePlayers[0].setStt(cur_pos);
         hiScorePlayers[0].setPlayer(yourname, top_score);
 
         JSONNode prePlayers = jsonResult["pre_player"];
+        for (int i = prePlayers.Count + 1; i < hiScorePlayers.Length; i++)
+        {
+            hiScorePlayers[i].gameObject.SetActive(false);
+        }
         for (int i = 0; i < prePlayers.Count; i++)
         {
             JSONNode item = prePlayers[i];
@@ -225,6 +229,6 @@ public class LeaderBoard : MonoBehaviour, PKButton.IPKButtonListener {
     {
         const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
         return new string(Enumerable.Repeat(chars, length)
-          .Select(s => s[UnityEngine.Random.Range(1, s.Length)]).ToArray());
+          .Select(s => s[UnityEngine.Random.Range(0, s.Length)]).ToArray());
     }
 }

@@ -44,6 +44,7 @@ public class PauseLayer : MonoBehaviour, PKButton.IPKButtonListener {
         bgObject.GetComponent<SpriteRenderer>().sprite = bgSprites[isLight];
         tickAudio.GetComponent<SpriteRenderer>().sprite = tickSprites[isLight];
         tickLight.GetComponent<SpriteRenderer>().sprite = tickSprites[isLight];
+        tickLight.SetActive(isLight == 1);
         // A visible tickAudio means music is on.
         tickAudio.SetActive(SoundManager.MusicEnabled);
     }

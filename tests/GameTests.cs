@@ -306,6 +306,8 @@ public class GameTests
         Assert.Equal(new[] { "3500", "6000", "3000" }, new[] { rows[0], rows[1], rows[5] }.Select(r => text(r.scoreLabel)));
         Assert.Equal(Color.red, rows[4].nameLabel.GetComponent<TextMesh>().color);
         Assert.Equal(3500, data("Classic"));
+        run("tap Button_Bomb", "wait 1");
+        Assert.False(rows[2].gameObject.activeSelf);
         run("tap Button_Back");
         Assert.Null(find<LeaderBoard>());
         server.stop();
