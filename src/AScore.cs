@@ -6,7 +6,7 @@ public class AScore : MonoBehaviour
 {
     public static AScore make(string prefabName)
     {
-        return (Instantiate(Resources.Load<GameObject>(prefabName)) as GameObject).GetComponent<AScore>();
+        return Instantiate(Resources.Load<GameObject>(prefabName)).GetComponent<AScore>();
     }
 
     public void Show(int score, Vector3 position)

@@ -8,7 +8,7 @@ public class AboutUs : MonoBehaviour, PKButton.IPKButtonListener
 
     public static AboutUs make()
     {
-        return (Instantiate(Resources.Load<GameObject>("AboutUs")) as GameObject).GetComponent<AboutUs>();
+        return Instantiate(Resources.Load<GameObject>("AboutUs")).GetComponent<AboutUs>();
     }
 
     void Start()

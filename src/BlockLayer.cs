@@ -101,7 +101,7 @@ public class BlockLayer : MonoBehaviour, Block.IBlockListener
         for (int i = 0; i < 3; i++)
         {
             int index = Random.Range(1, 22);
-            Block block = (Instantiate(Resources.Load<GameObject>("Blocks/Block" + index)) as GameObject).GetComponent<Block>();
+            Block block = Instantiate(Resources.Load<GameObject>("Blocks/Block" + index)).GetComponent<Block>();
             Vector3 p = block.gameObject.transform.position;
             // The unshifted prefab position is stored; ModeBomb_SpawnBlock adds a slot offset to
             // it when it slides pieces.
@@ -152,7 +152,7 @@ public class BlockLayer : MonoBehaviour, Block.IBlockListener
         {
             for (int j = 0; j < 10; j++)
             {
-                GameObject c = (Instantiate(cellPrefab) as GameObject);
+                GameObject c = Instantiate(cellPrefab);
                 c.transform.parent = transform;
                 c.transform.position = Block.MatrixToPosition(i, j) + new Vector3(0f, 0f, 0.1f);
                 cells[i, j] = c.GetComponent<Cell>();
@@ -319,7 +319,7 @@ public class BlockLayer : MonoBehaviour, Block.IBlockListener
             }
         }
         int type = Random.Range(1, 22);
-        Block block = (Instantiate(Resources.Load<GameObject>("Blocks/Block" + type)) as GameObject).GetComponent<Block>();
+        Block block = Instantiate(Resources.Load<GameObject>("Blocks/Block" + type)).GetComponent<Block>();
         Vector3 p = block.gameObject.transform.position;
         block.SetInitPosition(p);
 

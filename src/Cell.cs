@@ -46,7 +46,7 @@ public class Cell : MonoBehaviour {
         transform.GetChild(1).gameObject.SetActive(false);
         number = 10;
 
-        GameObject cellObject = (Instantiate(Resources.Load<GameObject>("Cell")) as GameObject);
+        GameObject cellObject = Instantiate(Resources.Load<GameObject>("Cell"));
         cellObject.transform.position = transform.position;
         cellObject.GetComponent<SpriteRenderer>().sprite = gameObject.GetComponent<SpriteRenderer>().sprite;
 
@@ -118,7 +118,7 @@ public class Cell : MonoBehaviour {
                 new ActionRunnable(delegate()
                 {
                     transform.GetChild(1).gameObject.SetActive(false);
-                    GameObject effect = (Instantiate(Resources.Load<GameObject>("BombEffect")) as GameObject);
+                    GameObject effect = Instantiate(Resources.Load<GameObject>("BombEffect"));
                     effect.transform.position = transform.position + new Vector3(0f, 0f, -0.3f);
 
                     Destroy(effect, 0.5f);

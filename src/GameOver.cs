@@ -40,7 +40,7 @@ public class GameOver : MonoBehaviour, PKButton.IPKButtonListener
 
     static public GameOver make()
     {
-        GameObject g = (Instantiate(Resources.Load<GameObject>("GameOver")) as GameObject);
+        GameObject g = Instantiate(Resources.Load<GameObject>("GameOver"));
         return g.GetComponent<GameOver>();
     }
 

@@ -128,7 +128,7 @@ public class LeaderBoard : MonoBehaviour, PKButton.IPKButtonListener {
 
     public static LeaderBoard make()
     {
-        GameObject notice = Instantiate(Resources.Load<GameObject>("LeaderBoard")) as GameObject;
+        GameObject notice = Instantiate(Resources.Load<GameObject>("LeaderBoard"));
         return notice.GetComponent<LeaderBoard>();
     }
 

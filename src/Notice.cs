@@ -35,7 +35,7 @@ public class Notice : MonoBehaviour, PKButton.IPKButtonListener {
 
     public static Notice make()
     {
-        GameObject notice = Instantiate(Resources.Load<GameObject>("Notice")) as GameObject;
+        GameObject notice = Instantiate(Resources.Load<GameObject>("Notice"));
         return notice.GetComponent<Notice>();
     }
 

@@ -25,7 +25,7 @@ public class SettingLayer : MonoBehaviour, PKButton.IPKButtonListener {
     /// </summary>
     public static SettingLayer make()
     {
-        GameObject notice = Instantiate(Resources.Load<GameObject>("SettingLayer")) as GameObject;
+        GameObject notice = Instantiate(Resources.Load<GameObject>("SettingLayer"));
         return notice.GetComponent<SettingLayer>();
     }
 

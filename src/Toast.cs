@@ -13,7 +13,7 @@ public class Toast : MonoBehaviour {
     public delegate void ToastDelegate();
 
     public static Toast make() {
-        GameObject gameObject = Instantiate(Resources.Load<GameObject> ("Toast")) as GameObject;
+        GameObject gameObject = Instantiate(Resources.Load<GameObject> ("Toast"));
 
         return gameObject.GetComponent<Toast> ();
     }
