@@ -245,7 +245,7 @@ public class BlockLayer : MonoBehaviour, Block.IBlockListener
                 //lose
                 LoseGameOver();
 
-                Toast.make().Show("bomb", delegate()
+                Toast.make().Show(Toast.Toast_Bomb, delegate()
                 {
                     GameOver.make().Show(blockLayerListener.BlockLayer_GetScore());
                 });
@@ -389,7 +389,7 @@ public class BlockLayer : MonoBehaviour, Block.IBlockListener
         {
             LoseGameOver();
 
-            Toast.make().Show("out", delegate()
+            Toast.make().Show(Toast.Toast_Out, delegate()
             {
                 GameOver.make().Show(blockLayerListener.BlockLayer_GetScore());
             });

@@ -75,17 +75,17 @@ public class GameOver : MonoBehaviour, PKButton.IPKButtonListener
             switch (BlockLayer.mode)
             {
                 case BlockLayer.MODE_CLASSIC:
-                    mode = "Classic";
+                    mode = LeaderBoard.MODE_CLASSIC;
                     break;
                 case BlockLayer.MODE_BOMB:
-                    mode = "Bomb";
+                    mode = LeaderBoard.MODE_BOMB;
                     break;
                 case BlockLayer.MODE_TIME:
-                    mode = "Time";
+                    mode = LeaderBoard.MODE_TIME;
                     break;
             }
 
-            gameObject.AddComponent<BRequest>().SendRequest(playerId, playerName, score, "BlockPuzzle", mode);
+            gameObject.AddComponent<BRequest>().SendRequest(playerId, playerName, score, LeaderBoard.GAME_NAME, mode);
         }
     }
 

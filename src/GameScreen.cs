@@ -107,7 +107,7 @@ public class GameScreen : MonoBehaviour, PKButton.IPKButtonListener, BInputField
 
                 //lose 
                 blockLayer.LoseGameOver();
-                Toast.make().Show("time", delegate()
+                Toast.make().Show(Toast.Toast_Time, delegate()
                 {
                     GameOver.make().Show(m_score);
                 });
@@ -160,7 +160,7 @@ public class GameScreen : MonoBehaviour, PKButton.IPKButtonListener, BInputField
                 isTime = false;
             }
             notice.gameObject.SetActive(true);
-            notice.Show("exit",
+            notice.Show(Notice.Notice_Exit,
                 delegate()
                 {
                     Application.LoadLevel("MainMenu");
@@ -273,7 +273,7 @@ public class GameScreen : MonoBehaviour, PKButton.IPKButtonListener, BInputField
     public void PauseLayer_Home()
     {
         notice.gameObject.SetActive(true);
-        notice.Show("exit", 
+        notice.Show(Notice.Notice_Exit, 
             delegate ()
             {
                 Application.LoadLevel("MainMenu");
