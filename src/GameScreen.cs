@@ -49,26 +49,26 @@ public class GameScreen : MonoBehaviour, PKButton.IPKButtonListener, BInputField
         blockLayer.addBlockLayerListener(this);
         bInputField.addBInputFieldListener(this);
         pauseLayer.addPauseLayerListener(this);
-        int b = 0;
+        int best = 0;
         switch (BlockLayer.mode)
         {
             case BlockLayer.MODE_CLASSIC:
-                b = Data.GetData("Classicentertainment010417");
+                best = Data.GetData("Classicentertainment010417");
                 timeLabel.gameObject.transform.parent.gameObject.SetActive(false);
-                print("score classic : " + b);
+                print("score classic : " + best);
                 break;
             case BlockLayer.MODE_BOMB:
-                b = Data.GetData("Bombentertainment010417");
+                best = Data.GetData("Bombentertainment010417");
                 timeLabel.gameObject.transform.parent.gameObject.SetActive(false);
                 break;
             case BlockLayer.MODE_TIME:
-                b = Data.GetData("Timeentertainment010417");
+                best = Data.GetData("Timeentertainment010417");
                 timeLabel.gameObject.transform.parent.gameObject.SetActive(true);
                 isTime = true;
                 break;
         }
 
-        bestLabel.setText(string.Empty + b);
+        bestLabel.setText(string.Empty + best);
         bestLabel.Build();
         //music
         if (SoundManager.MusicEnabled)

@@ -8,7 +8,7 @@ using System.Linq;
 /// Online leaderboard panel. Each mode button requests the player's ranking for that mode.
 /// </summary>
 public class LeaderBoard : MonoBehaviour, PKButton.IPKButtonListener {
-    private const string IME_KEY_NAME = "comddsentertainmentgameblockpuzzlelight";
+    private const string DEVICE_ID_KEY = "comddsentertainmentgameblockpuzzlelight";
     public const string GAME_NAME = "BlockPuzzle";
     public const string MODE_CLASSIC = "Classic";
     public const string MODE_BOMB = "Bomb";
@@ -128,8 +128,8 @@ public class LeaderBoard : MonoBehaviour, PKButton.IPKButtonListener {
 
     public static LeaderBoard make()
     {
-        GameObject notice = Instantiate(Resources.Load<GameObject>("LeaderBoard"));
-        return notice.GetComponent<LeaderBoard>();
+        GameObject leaderBoardObject = Instantiate(Resources.Load<GameObject>("LeaderBoard"));
+        return leaderBoardObject.GetComponent<LeaderBoard>();
     }
 
     /// <summary>
@@ -153,16 +153,16 @@ public class LeaderBoard : MonoBehaviour, PKButton.IPKButtonListener {
         string deviceId = string.Empty;
         // The device id is made once and reused: the current tick count followed by 7 random
         // characters, saved at once so later requests send the same id.
-        if (PlayerPrefs.GetString(IME_KEY_NAME) == string.Empty)
+        if (PlayerPrefs.GetString(DEVICE_ID_KEY) == string.Empty)
         {
             deviceId = DateTime.Now.Ticks.ToString();
             deviceId += RandomString(7);
-            PlayerPrefs.SetString(IME_KEY_NAME, deviceId);
+            PlayerPrefs.SetString(DEVICE_ID_KEY, deviceId);
             PlayerPrefs.Save();
         }
         else
         {
-            deviceId = PlayerPrefs.GetString(IME_KEY_NAME);
+            deviceId = PlayerPrefs.GetString(DEVICE_ID_KEY);
         }
 
         // The name, score and mode are kept so the success handler can compare and save against

@@ -25,8 +25,8 @@ public class SettingLayer : MonoBehaviour, PKButton.IPKButtonListener {
     /// </summary>
     public static SettingLayer make()
     {
-        GameObject notice = Instantiate(Resources.Load<GameObject>("SettingLayer"));
-        return notice.GetComponent<SettingLayer>();
+        GameObject settingLayerObject = Instantiate(Resources.Load<GameObject>("SettingLayer"));
+        return settingLayerObject.GetComponent<SettingLayer>();
     }
 
     public void Show()

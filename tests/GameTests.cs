@@ -1,4 +1,4 @@
-// The jobs, played through the host's scenes from MainMenu as the program does, and the rules they rest on.
+// The game played through the host's scenes from MainMenu as the program does, and the rules it rests on.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
