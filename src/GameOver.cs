@@ -9,8 +9,6 @@ using System;
 /// </summary>
 public class GameOver : MonoBehaviour, PKButton.IPKButtonListener
 {
-    private const string DEVICE_ID_KEY = "comddsentertainmentgameblockpuzzlelight";
-
     public PKButton[] pkButtons;
     public LabelGui scoreLabel;
     public GameObject newbest;
@@ -57,16 +55,16 @@ public class GameOver : MonoBehaviour, PKButton.IPKButtonListener
             string playerId = string.Empty;
             // When no id is stored yet, one is built from the current tick count plus 7 random
             // characters and saved. Every later record reuses it.
-            if (PlayerPrefs.GetString(DEVICE_ID_KEY) == string.Empty)
+            if (PlayerPrefs.GetString(LeaderBoard.DEVICE_ID_KEY) == string.Empty)
             {
                 playerId = System.DateTime.Now.Ticks.ToString();
                 playerId += RandomString(7);
-                PlayerPrefs.SetString(DEVICE_ID_KEY, playerId);
+                PlayerPrefs.SetString(LeaderBoard.DEVICE_ID_KEY, playerId);
                 PlayerPrefs.Save();
             }
             else
             {
-                playerId = PlayerPrefs.GetString(DEVICE_ID_KEY);
+                playerId = PlayerPrefs.GetString(LeaderBoard.DEVICE_ID_KEY);
             }
 
             string playerName = PlayerPrefs.GetString("Nameentertainment010417");

@@ -8,7 +8,7 @@ using System.Linq;
 /// Online leaderboard panel. Each mode button requests the player's ranking for that mode.
 /// </summary>
 public class LeaderBoard : MonoBehaviour, PKButton.IPKButtonListener {
-    private const string DEVICE_ID_KEY = "comddsentertainmentgameblockpuzzlelight";
+    public const string DEVICE_ID_KEY = "comddsentertainmentgameblockpuzzlelight";
     public const string GAME_NAME = "BlockPuzzle";
     public const string MODE_CLASSIC = "Classic";
     public const string MODE_BOMB = "Bomb";
